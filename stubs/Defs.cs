@@ -34,6 +34,7 @@ namespace Verse
     public class HediffDef : Def
     {
         public Type hediffClass = typeof(HediffWithComps);
+        public float maxSeverity = float.MaxValue;
         public List<HediffCompProperties> comps = new List<HediffCompProperties>();
         public List<HediffStage> stages = new List<HediffStage>();
     }

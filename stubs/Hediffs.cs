@@ -56,7 +56,14 @@ namespace Verse
         public HediffDef def;
         public Pawn pawn;
 
-        public float Severity { get; set; }
+        private float severity;
+
+        /// <summary>Kept at or below the def's maxSeverity.</summary>
+        public float Severity
+        {
+            get => severity;
+            set => severity = Math.Min(value, def.maxSeverity);
+        }
 
         /// <summary>The last of the def's stages whose minSeverity the severity has reached.</summary>
         public int CurStageIndex
