@@ -72,7 +72,7 @@ namespace Verse
             ticksGame++;
             foreach (Map map in Current.Game.maps)
             {
-                foreach (Pawn pawn in map.mapPawns.AllPawnsSpawned.ToList())
+                foreach (Pawn pawn in map.mapPawns.AllPawnsSpawned)
                 {
                     pawn.Tick();
                 }

@@ -89,9 +89,7 @@ namespace Verse
         {
             string defName = def.defName;
             Scribe_Values.Look(ref defName, "def");
-            float severity = Severity;
             Scribe_Values.Look(ref severity, "severity");
-            Severity = severity;
         }
     }
 

@@ -25,8 +25,6 @@ namespace Verse
         public float DistanceTo(IntVec3 other) => (float)Math.Sqrt((x - other.x) * (x - other.x) + (z - other.z) * (z - other.z));
 
         public bool InBounds(Map map) => x >= 0 && z >= 0 && x < map.Size.x && z < map.Size.z;
-
-        public override string ToString() => $"({x}, {y}, {z})";
     }
 
     /// <summary>A rectangle of cells from min to max, both included.</summary>

@@ -61,7 +61,7 @@ namespace Verse
         }
 
         /// <summary>The text of the current node's child, or null when it has none.</summary>
-        internal static string Read(string label) => node[label]?.InnerText;
+        internal static string Read(string label) => Child(label)?.InnerText;
 
         internal static XmlElement Child(string label) => node[label];
 

@@ -168,7 +168,6 @@ namespace Verse.AI
 
     public enum JobCondition
     {
-        Succeeded,
         InterruptForced
     }
 
