@@ -114,7 +114,7 @@ namespace Rabies.Tests
             var wolves = Enumerable.Range(0, 20).Select(i => Spawn("Wolf" + i, i, 1, animal: true)).ToList();
             foreach (Pawn wolf in wolves)
             {
-                wolf.mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamedSilentFail("ManhunterPermanent"));
+                StartState(wolf, "ManhunterPermanent");
                 Attack(wolf, ann);
             }
 
@@ -134,9 +134,7 @@ namespace Rabies.Tests
         {
             Pawn ann = Spawn("Ann", 5, 5);
             Pawn bob = Spawn("Bob", 6, 6);
-            Pawn wolf = new Pawn("Wolf", animal: true) { Dead = true };
-            Give(wolf, "RabiesCarrier");
-            GenSpawn.Spawn(new Corpse { InnerPawn = wolf, HitPoints = 50, label = "wolf corpse" }, new IntVec3(5, 0, 6), map);
+            SpawnCorpse("Wolf", "RabiesCarrier", 50, 5, 6);
 
             Tick(500);
             Pawn eater = new[] { ann, bob }.Single(p => Get(p, "RabiesExposure") != null);
@@ -218,7 +216,7 @@ namespace Rabies.Tests
             Pawn ann = Spawn("Ann");
             Pawn bob = Spawn("Bob");
             Pawn wolf = Spawn("Wolf", animal: true);
-            wolf.mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamedSilentFail("ManhunterPermanent"));
+            StartState(wolf, "ManhunterPermanent");
             Give(ann, "RabiesExposure", 0.01f);
             Pawn cat = Spawn("Cat");
             Give(bob, "Rabies", 0.7f);

@@ -84,9 +84,9 @@ namespace Rabies.Tests
             Give(carrier, "RabiesCarrier");
             Give(rabid, "Rabies", 0.01f);
             Give(berserk, "RabiesCarrier");
-            carrier.mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamedSilentFail("ManhunterPermanent"));
-            rabid.mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamedSilentFail("Manhunter"));
-            berserk.mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamedSilentFail("Berserk"));
+            StartState(carrier, "ManhunterPermanent");
+            StartState(rabid, "Manhunter");
+            StartState(berserk, "Berserk");
             for (int i = 0; i < 25000; i++)
             {
                 Attack(carrier, ann);
@@ -119,9 +119,7 @@ namespace Rabies.Tests
         {
             Pawn ann = Spawn("Ann", 5, 5);
             Pawn far = Spawn("Far", 7, 7);
-            Pawn fox = new Pawn("Fox", animal: true) { Dead = true };
-            Give(fox, "Rabies");
-            var corpse = (Corpse)GenSpawn.Spawn(new Corpse { InnerPawn = fox }, new IntVec3(5, 0, 6), map);
+            Corpse corpse = SpawnCorpse("Fox", "Rabies", 100, 5, 6);
             Tick(1000);
             Assert.Empty(Messages);
 
@@ -152,7 +150,7 @@ namespace Rabies.Tests
 
             Scribe.LoadGame(path);
             Pawn wolf = Current.Game.maps[0].mapPawns.AllPawnsSpawned.Single();
-            wolf.mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamedSilentFail("ManhunterPermanent"));
+            StartState(wolf, "ManhunterPermanent");
             Tick(500);
             Scribe.SaveGame(path);
             Assert.Contains($"<li>{wolf.thingIDNumber}</li>", File.ReadAllText(path));

@@ -38,6 +38,17 @@ namespace Rabies.Tests
         protected Pawn Spawn(string label, int x = 5, int z = 5, bool animal = false) =>
             (Pawn)GenSpawn.Spawn(new Pawn(label, animal), new IntVec3(x, 0, z), map);
 
+        protected static void StartState(Pawn pawn, string defName) =>
+            pawn.mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamedSilentFail(defName));
+
+        /// <summary>Spawns the corpse of a dead animal that has the given hediff.</summary>
+        protected Corpse SpawnCorpse(string label, string defName, int hitPoints, int x, int z)
+        {
+            Pawn inner = new Pawn(label, animal: true) { Dead = true };
+            Give(inner, defName);
+            return (Corpse)GenSpawn.Spawn(new Corpse { InnerPawn = inner, HitPoints = hitPoints }, new IntVec3(x, 0, z), map);
+        }
+
         protected static HediffDef Def(string defName) => DefDatabase<HediffDef>.GetNamedSilentFail(defName);
 
         protected static Hediff Get(Pawn pawn, string defName) => pawn.health.hediffSet.GetFirstHediffOfDef(Def(defName));
