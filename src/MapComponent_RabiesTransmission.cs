@@ -204,9 +204,9 @@ namespace Rabies
 
                     if (Rand.Chance(chance))
                     {
-                        // Packs both thing IDs into one key: eater 42 and corpse 1234 give
-                        // 42,001,234, and key % 1000000 gives back 1234 for pruning.
-                        long mealKey = ((long)eater.thingIDNumber * 1000000L) + corpse.thingIDNumber;
+                        // Packs both thing IDs into one key: the eater's in the high 32 bits and
+                        // the corpse's in the low 32 bits, which (int)key gives back for pruning.
+                        long mealKey = ((long)eater.thingIDNumber << 32) | (uint)corpse.thingIDNumber;
                         bool silent = rolledCorpseMeals.Contains(mealKey);
                         rolledCorpseMeals.Add(mealKey);
                         ApplyExposureFromCorpse(eater, exposureDef, deadPawn.LabelShort, suppressMessage: silent);
@@ -219,7 +219,7 @@ namespace Rabies
             }
 
             // Prune stale rolled-meal entries for corpses no longer in scan.
-            rolledCorpseMeals.RemoveWhere(key => !liveCorpseIds.Contains((int)(key % 1000000L)));
+            rolledCorpseMeals.RemoveWhere(key => !liveCorpseIds.Contains((int)key));
         }
 
         /// <summary>
