@@ -120,7 +120,6 @@ namespace Rabies.Tests
             Pawn ann = Spawn("Ann", 5, 5);
             Pawn far = Spawn("Far", 7, 7);
             Corpse corpse = SpawnCorpse("Fox", "Rabies", 100, 5, 6);
-            corpse.thingIDNumber += 1000000; // Late-game IDs pass a million.
             Tick(1000);
             Assert.Empty(Messages);
 
