@@ -65,7 +65,7 @@ namespace Rabies
             // pass is skipped, while a missing Rabies def only disables the rabid checks.
             if (carrierDef == null || exposureDef == null) return;
 
-            HediffDef penoxDefEarly = DefDatabase<HediffDef>.GetNamedSilentFail("PenoxycylineHigh");
+            HediffDef penoxDef = DefDatabase<HediffDef>.GetNamedSilentFail("PenoxycylineHigh");
 
             int currentTick = Find.TickManager.TicksGame;
             foreach (Pawn animal in map.mapPawns.AllPawnsSpawned)
@@ -126,7 +126,7 @@ namespace Rabies
                                         (rabiesDef != null && victim.health.hediffSet.HasHediff(rabiesDef));
 
                 bool alreadyCarrier = carrierDef != null && victim.health.hediffSet.HasHediff(carrierDef);
-                bool alreadyPenoxy = penoxDefEarly != null && victim.health.hediffSet.HasHediff(penoxDefEarly);
+                bool alreadyPenoxy = penoxDef != null && victim.health.hediffSet.HasHediff(penoxDef);
 
                 bool alreadyProtected = alreadyInfected || alreadyCarrier || alreadyPenoxy;
 
