@@ -318,7 +318,7 @@ namespace Rabies
                 FilthMaker.TryMakeFilth(pawn.Position, pawn.Map, dirtDef, 1, FilthSourceFlags.None);
             }
 
-            ticksUntilNextFilth = (int)((float)baseInterval * Rand.Range(0.8f, 1.2f));
+            ticksUntilNextFilth = (int)(baseInterval * Rand.Range(0.8f, 1.2f));
         }
 
         public override void CompExposeData()

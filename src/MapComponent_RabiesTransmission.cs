@@ -191,7 +191,7 @@ namespace Rabies
                     if (!eater.RaceProps.FleshType.isOrganic) continue;
                     // Any organic pawn within 2 cells by straight-line distance counts, whatever
                     // job it is doing.
-                    if ((eater.Position.DistanceTo(corpse.Position)) > 2f) continue;
+                    if (eater.Position.DistanceTo(corpse.Position) > 2f) continue;
 
                     bool alreadyInfected = eater.health.hediffSet.HasHediff(exposureDef) ||
                                             (rabiesDef != null && eater.health.hediffSet.HasHediff(rabiesDef));
