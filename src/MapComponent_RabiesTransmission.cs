@@ -132,12 +132,10 @@ namespace Rabies
 
                 if (!alreadyProtected)
                 {
-                    bool firstWarn;
-                    int lastWarnTick;
                     // A warning goes out if this animal has none recorded or its last one is at
                     // least 10000 ticks old; the limit is tied to the animal, not the victim.
-                    firstWarn = !lastWarnedTickByAnimal.TryGetValue(animal.thingIDNumber, out lastWarnTick)
-                              || (currentTick - lastWarnTick) >= 10000;
+                    bool firstWarn = !lastWarnedTickByAnimal.TryGetValue(animal.thingIDNumber, out int lastWarnTick)
+                                   || (currentTick - lastWarnTick) >= 10000;
                     if (firstWarn)
                     {
                         lastWarnedTickByAnimal[animal.thingIDNumber] = currentTick;
