@@ -114,8 +114,7 @@ namespace Rabies
                     if (tantrumDef != null)
                     {
                         // The message is shown only if the tantrum actually started.
-                        bool started = pawn.mindState.mentalStateHandler.TryStartMentalState(tantrumDef);
-                        if (started)
+                        if (pawn.mindState.mentalStateHandler.TryStartMentalState(tantrumDef))
                         {
                             Messages.Message(
                                 "Rabies_Tantrum".Translate(pawn.LabelShort),
@@ -177,8 +176,7 @@ namespace Rabies
                     MentalStateDef catatonicDef = DefDatabase<MentalStateDef>.GetNamedSilentFail("CatatonicBreakdown");
                     if (catatonicDef != null)
                     {
-                        bool started = pawn.mindState.mentalStateHandler.TryStartMentalState(catatonicDef);
-                        if (started)
+                        if (pawn.mindState.mentalStateHandler.TryStartMentalState(catatonicDef))
                         {
                             Messages.Message(
                                 "Rabies_Catatonic".Translate(pawn.LabelShort),
@@ -269,9 +267,8 @@ namespace Rabies
 
             if (Rand.Chance(Props.transmissionChance))
             {
-                // parent.pawn is the same pawn passed in; fromAnimal: false selects the
-                // pawn-to-pawn message key.
-                MapComponent_RabiesTransmission.ApplyExposure(victim, ExposureDef, parent.pawn.LabelShort, fromAnimal: false);
+                // fromAnimal: false selects the pawn-to-pawn message key.
+                MapComponent_RabiesTransmission.ApplyExposure(victim, ExposureDef, pawn.LabelShort, fromAnimal: false);
             }
         }
 
