@@ -214,8 +214,8 @@ namespace Rabies
                 return;
             }
 
-            int mindAttackAge = tick - pawn.mindState.lastAttackTargetTick;
-            if (mindAttackAge > 500)
+            int lastAttackAge = tick - pawn.mindState.lastAttackTargetTick;
+            if (lastAttackAge > 500)
             {
                 return;
             }
