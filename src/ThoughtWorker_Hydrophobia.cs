@@ -72,12 +72,12 @@ namespace Rabies
         private static bool IsWaterTerrain(TerrainDef terrain)
         {
             if (terrain == null) return false;
-            string d = terrain.defName;
+            string defName = terrain.defName;
             // Matches by defName substring, ignoring case, so any terrain whose name contains
             // Water, Ocean or Marsh counts.
-            return d.IndexOf("Water", StringComparison.OrdinalIgnoreCase) >= 0
-                || d.IndexOf("Ocean", StringComparison.OrdinalIgnoreCase) >= 0
-                || d.IndexOf("Marsh", StringComparison.OrdinalIgnoreCase) >= 0;
+            return defName.IndexOf("Water", StringComparison.OrdinalIgnoreCase) >= 0
+                || defName.IndexOf("Ocean", StringComparison.OrdinalIgnoreCase) >= 0
+                || defName.IndexOf("Marsh", StringComparison.OrdinalIgnoreCase) >= 0;
         }
     }
 }
